@@ -1,0 +1,20 @@
+using System.Net.Http;
+
+namespace WreckMPLauncher
+{
+	public struct LoginResponse
+	{
+		public int exitCode;
+
+		public string token;
+		public string uuid;
+		public ulong userid;
+		public string[] accesskeys;
+	}
+	public struct UserDetailsResponse
+	{
+		public bool tokenIsValid;
+
+		public string username;
+	}
+}

@@ -1,0 +1,6 @@
+namespace WreckMPLauncher
+{
+	public class TopBarButton
+	{
+	}
+}

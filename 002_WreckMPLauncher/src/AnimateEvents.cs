@@ -1,0 +1,8 @@
+namespace WreckMPLauncher
+{
+    public enum AnimateEvents
+    {
+        MouseOver = 1,
+        MouseClick = 2
+    }
+}

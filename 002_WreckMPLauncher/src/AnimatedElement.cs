@@ -1,0 +1,95 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+
+namespace WreckMPLauncher
+{
+    public class AnimatedElement
+    {
+        public EventSource eventSource;
+
+        public int updateDelayMS = 16;
+
+        public Action<AnimatedElement, MouseEventArgs, bool, float, object[]> mouseOverTransitionUpdate;
+        public bool enableMouseOver = false;
+        public float mouseOverTransitionLength = 0.25f; // seconds
+        public object[] mouseOver_customArgs = null;
+            public AnimatedBrush[] mouseOver_animatedBrushes = null;
+
+        public Action<AnimatedElement, MouseButtonEventArgs, object[]> mouseClickAction;
+        public Action<AnimatedElement, MouseButtonEventArgs, float, object[]> mouseClickAction_Update;
+        public bool animateMouseClick = false;
+        public float mouseClickAnimationLength = 0.25f; // seconds
+        public object[] mouseClick_customArgs = null;
+
+
+        private async void mouseOver_Start(MouseEventArgs e)
+        {
+            if (enableMouseOver)
+            {
+                await mouseOver_Transition(e);
+            }
+        }
+
+        private async void mouseOver_End(MouseEventArgs e)
+        {
+            if (enableMouseOver)
+            {
+                await mouseOver_Transition(e, false);
+            }
+        }
+
+        private async Task mouseOver_Transition(MouseEventArgs e, bool over = true)
+        {
+            if (mouseOverTransitionUpdate != null)
+            {
+                int ticks = (int)(mouseOverTransitionLength / ((float)updateDelayMS / 1000f));
+
+                float amountPerTick = 1f / (float)ticks;
+                float currentAmount = (over) ? 0 : 1f;
+
+                for (int i = 0; i < ticks; i++)
+                {
+                    mouseOverTransitionUpdate(this, e, over, currentAmount, mouseOver_customArgs);
+                    await Task.Delay(updateDelayMS);
+                    currentAmount += (over) ? amountPerTick : -amountPerTick;
+                }
+            }
+        }
+
+        private async void mouseOver_Click(MouseButtonEventArgs e)
+        {
+            if (animateMouseClick)
+            {
+                await mouseClick_Transition(e);
+            }
+
+            if (mouseClickAction != null)
+            {
+                mouseClickAction(this, e, mouseClick_customArgs);
+            }
+        }
+
+        private async Task mouseClick_Transition(MouseButtonEventArgs e)
+        {
+            if (mouseClickAction_Update != null)
+            {
+                int ticks = (int)(mouseClickAnimationLength / ((float)updateDelayMS / 1000f));
+                float tickDelayMS = ((float)updateDelayMS / 1000f);
+
+                float anim_wait_VSTART = 0.2f;
+                float anim_wait_COUNTER = anim_wait_VSTART;
+                float anim_amountPerTick = 1f / (float)ticks;
+                float currentAmount = 0;
+
+                for (int i = 0; i < ticks; i++)
+                {
+                    mouseClickAction_Update(this, e, currentAmount, mouseClick_customArgs);
+                    await Task.Delay(updateDelayMS);
+                    currentAmount += (anim_wait_COUNTER > 0) ? ((anim_wait_VSTART - anim_wait_COUNTER) / anim_wait_VSTART) * anim_amountPerTick : anim_amountPerTick;
+                    anim_wait_COUNTER -= tickDelayMS;
+                }
+            }
+        }
+    }
+}

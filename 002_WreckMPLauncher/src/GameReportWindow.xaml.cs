@@ -1,0 +1,77 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+
+namespace WreckMPLauncher {
+    /// <summary>
+    /// Interaction logic for GameReportWindow.xaml
+    /// </summary>
+    public partial class GameReportWindow : Window {
+        public bool? goodGameplay = null;
+        public bool send = false;
+        public bool dontShowAgain_Value = false;
+
+        bool ignoreBool = false;
+        async void SetDontAskState() {
+            var bPrevValue = true;
+            while(true) {
+                var bNewValue = dontShowAgain_Value;
+
+                if (bPrevValue != bNewValue) {
+
+                    var targetColorF = borderHighlight.Background;
+                    var HighlightColor = ((SolidColorBrush)targetColorF).Color;
+                    var prevColor = Color.FromArgb(
+                        HighlightColor.A,
+                        HighlightColor.R, 
+                        HighlightColor.G, 
+                        HighlightColor.B);
+                    var nextColor = Color.FromArgb(
+                        HighlightColor.A,
+                        (byte)(HighlightColor.R * 0.3), 
+                        (byte)(HighlightColor.G * 0.3), 
+                        (byte)(HighlightColor.B * 0.3));
+
+                    var bghilightA = new ColorAnimation {
+                        From = bNewValue ? nextColor : prevColor,
+                        To = !bNewValue ? nextColor : prevColor,
+                        Duration = new Duration(TimeSpan.FromMilliseconds(250)),
+                        FillBehavior = FillBehavior.HoldEnd,
+                    };
+                    borderHighlight.Background = new SolidColorBrush(!bNewValue ? nextColor : prevColor);
+                    borderHighlight.Background.BeginAnimation(SolidColorBrush.ColorProperty, bghilightA);
+                    borderHighlight.Opacity = bNewValue ? 1 : 0;
+
+
+                    var bgA = new ColorAnimation {
+                        From = bNewValue ? prevColor : nextColor,
+                        To = !bNewValue ? prevColor : nextColor,
+                        Duration = new Duration(TimeSpan.FromMilliseconds(250)),
+                        FillBehavior = FillBehavior.HoldEnd,
+                    };
+                    var aA = new DoubleAnimation() {
+                        From = bNewValue ? 1 : 0,
+                        To = !bNewValue ? 1 : 0,
+                        Duration = new Duration(TimeSpan.FromMilliseconds(250)),
+                        FillBehavior = FillBehavior.HoldEnd,
+                    };
+                    _ = TaskEx.AltWay.Execute(async () => {
+                        ignoreBool = true;
+                        dontAsk.Background.BeginAnimation(SolidColorBrush.ColorProperty, bgA);
+                        dontAsk.Background.BeginAnimation(OpacityProperty, aA);
+                        ignoreBool = false;
+                        await Task.Delay(100);
+                        return true;
+                    });
+                }
+                bPrevValue = bNewValue;
+
+                await Task.Delay(100);
+            }
+        }
+    }
+}
