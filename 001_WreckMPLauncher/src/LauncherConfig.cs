@@ -6,14 +6,12 @@ namespace WreckMPLauncher
 	/// <summary>
 	/// Represents the configuration for the launcher. (mainly just a wrapper for accessing options in code)
 	/// </summary>
-	public class LauncherConfig
+	public partial class LauncherConfig
 	{
 		public static LauncherConfig Instance { get; private set; } = new LauncherConfig();
 
 		public string serverUrl { get; set; } = "https://launcher-api.example/";
 		public bool usingNewAPI { get; set; } = true;
-
-		public int SelectedBranch { get; set; } = 0;
 
 		/// <summary>
 		/// Loads the configuration from the configuration file.

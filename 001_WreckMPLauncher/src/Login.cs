@@ -15,8 +15,6 @@ namespace WreckMPLauncher;
 /// </summary>
 public partial class Login : Window
 {
-	public static readonly string authFilePath = Environment.ExpandEnvironmentVariables(@"%appdata%\WreckMP-Launcher\auth.terry");
-
 	public static void WriteAuthFile(LoginResponse login)
 	{
 		if (!Directory.Exists(Path.GetDirectoryName(authFilePath)))

@@ -19,51 +19,6 @@ public partial class MainLauncher : Window
 {
 	public static bool serversOn = false;
 
-	public static async Task CheckIfLauncherUpdated()
-	{
-		try
-		{
-			HttpClient client = new();
-
-			var response = await client.GetAsync(MainWindow.serverUrl + $"launcher_hash");
-
-			if (response.StatusCode != System.Net.HttpStatusCode.OK)
-				return;
-
-			var result = await response.Content.ReadAsStringAsync();
-			var resultjson = JsonDocument.Parse(result).RootElement;
-
-			string currentFileHash = MainWindow.GetFileSHA256Hash(Environment.ProcessPath);
-
-			if (resultjson.GetProperty("hash").ToString().ToLower() != currentFileHash.ToLower())
-			{
-				response = await client.GetAsync(MainWindow.serverUrl + $"download_launcher?url=true&debug=false");
-
-				if (response.StatusCode != System.Net.HttpStatusCode.OK)
-					return;
-
-				result = await response.Content.ReadAsStringAsync();
-				resultjson = JsonDocument.Parse(result).RootElement;
-			}
-		}
-		catch (Exception ex)
-		{
-			Debug.WriteLine(ex.Message);
-			return;
-		}
-	}
-	public static Color lerpColor(Color a, Color b, float t)
-	{
-		return new Color()
-		{
-			R = (byte)(a.R + (b.R - a.R) * t),
-			G = (byte)(a.G + (b.G - a.G) * t),
-			B = (byte)(a.B + (b.B - a.B) * t),
-			A = (byte)(a.A + (b.A - a.A) * t)
-		};
-
-	}
-
 	public static string GetDeviceUUID()
 	{
 		if (OperatingSystem.IsWindows())

@@ -4,25 +4,8 @@ using System.Windows.Input;
 
 namespace WreckMPLauncher
 {
-    public class AnimatedElement
+    public partial class AnimatedElement
     {
-        public EventSource eventSource;
-
-        public int updateDelayMS = 16;
-
-        public Action<AnimatedElement, MouseEventArgs, bool, float, object[]> mouseOverTransitionUpdate;
-        public bool enableMouseOver = false;
-        public float mouseOverTransitionLength = 0.25f; // seconds
-        public object[] mouseOver_customArgs = null;
-            public AnimatedBrush[] mouseOver_animatedBrushes = null;
-
-        public Action<AnimatedElement, MouseButtonEventArgs, object[]> mouseClickAction;
-        public Action<AnimatedElement, MouseButtonEventArgs, float, object[]> mouseClickAction_Update;
-        public bool animateMouseClick = false;
-        public float mouseClickAnimationLength = 0.25f; // seconds
-        public object[] mouseClick_customArgs = null;
-
-
         private async void mouseOver_Start(MouseEventArgs e)
         {
             if (enableMouseOver)

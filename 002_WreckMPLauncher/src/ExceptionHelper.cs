@@ -5,9 +5,13 @@ namespace WreckMPLauncher
 {
     static class ExceptionHelper
     {
-        internal static async Task ReportException(string file, string action, Exception ex, string popupText, bool crash)
+        /// <summary>
+        /// Writes the report to the log file, then shows popupText with the details, or writes
+        /// them to the console in terminal mode; exits with -2 when crash is set.
+        /// </summary>
+        internal static async Task CrashAsync(string file, string action, string popupText, Exception ex, bool crash)
         {
-            await Program.UpdateLog($"{file} :: {action}", $"---------\nTerminalMode: {Program.TERMINAL_MODE}, AppDomain.Exit: False, Cleanup:\n{ex}");
+            await Program.UpdateLog(file, $"{action}\n---------\nTerminalMode: {Program.TERMINAL_MODE}, AppDomain.Exit: False, Cleanup:\n{ex}");
 
             if (!Program.TERMINAL_MODE)
             {

@@ -11,10 +11,6 @@ namespace WreckMPLauncher {
     /// Interaction logic for GameReportWindow.xaml
     /// </summary>
     public partial class GameReportWindow : Window {
-        public bool? goodGameplay = null;
-        public bool send = false;
-        public bool dontShowAgain_Value = false;
-
         bool ignoreBool = false;
         async void SetDontAskState() {
             var bPrevValue = true;

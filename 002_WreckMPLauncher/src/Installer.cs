@@ -21,6 +21,7 @@ namespace WreckMPLauncher {
         public bool hasEAaccess = false;
         public bool usingEAbranch = false;
         public bool isDeveloper = false;
+        public string machineGUID = "";
 
         public async Task<bool> TriggerManualUpdatePackage() {
             if (!UpdatePackageChecker.IsOnline || ModSync.HasGameRunning() || PackageDownload.downloading)
@@ -67,7 +68,24 @@ namespace WreckMPLauncher {
             return true;
         }
 
+        /// <summary>
+        /// Loads, for the branch now selected, the game directory, the beta access, the latest
+        /// versions from the servers, and what Install left in the game directory.
+        /// </summary>
         public async Task LoadRemoteFields() {
+            mscDir = Util.gameDirectory ?? throw new DirectoryNotFoundException($"The game (Steam app {Util.SteamAppId}) was not found in Steam's library folders.");
+            // The branch box may show Beta without access, for its changelog, without saving it.
+            usingEAbranch = usingEAbranch || LauncherConfig.SelectedBranch == 1;
+            machineGUID = MainLauncher.GetMachineGUID();
+            hasEAaccess = await RemoteServer.GetUserBetaAccess(machineGUID);
+            if (RemoteServer.serversReachable) {
+                UpdatePackageChecker.newLauncherVersion = await RemoteServer.GetLatestLauncherVersion() ?? UpdatePackageChecker.newLauncherVersion;
+                UpdatePackageChecker.manifest = new PackageManifest {
+                    AppVersion = await RemoteServer.GetLatestWreckMPVersion(usingEAbranch),
+                    AppBranch = usingEAbranch ? "beta" : "stable"
+                };
+                UpdatePackageChecker.packageName = UpdatePackageChecker.manifest.AppVersion;
+            }
             latestWreckMPVersion = UpdatePackageChecker.manifest?.AppVersion!;
             var languages = await Util.GetDetectedLanguages();
             foreach (var language in languages) {
@@ -76,6 +94,11 @@ namespace WreckMPLauncher {
                     PackageDownload.detectedLanguages.Add((language, version));
                 }
             }
+
+            var record = UpdatePackageChecker.ReadRecord(mscDir);
+            isInstalled = record != null && record.AppBranch == (usingEAbranch ? "beta" : "stable");
+            installedVersion = isInstalled ? record!.AppVersion! : "0.0.0.0";
+            UpdatePackageChecker.InternalIsUpdateAvailable();
         }
 
         public void InsertDoorstopConfig() {
@@ -90,6 +113,7 @@ namespace WreckMPLauncher {
         public void RevertDoorstopConfig() {
             MScoreWriter.ResetAllPairsWithReference(Util.gameDirectory, "LETHAL COMPANY!DOORSTOP_CONFIG_FILE_PATH");
             MScoreWriter.ResetAllPairsWithReference(Util.gameDirectory, "DOORSTOP_CONFIG_FILE_PATH");
+            ModlistProvider.needsReporting = true;
         }
 
         public void Install(Stream streamResponse) {
@@ -98,10 +122,28 @@ namespace WreckMPLauncher {
 
             archive.ExtractToDirectory(Util.gameDirectory, true);
             File.Delete(Path.Combine(Util.gameDirectory!, "Wreckfest_x64_DX12.exe"));
+
+            // The record of what the package put here, read back by LoadRemoteFields, the hash
+            // checks and Uninstall.
+            var record = new PackageManifest { AppVersion = latestWreckMPVersion, AppBranch = usingEAbranch ? "beta" : "stable" };
+            foreach (var entry in archive.Entries) {
+                var file = Path.Combine(Util.gameDirectory!, entry.FullName);
+                if (entry.Name != "" && File.Exists(file))
+                    record.Files[entry.FullName] = UpdatePackageChecker.HashFile(file);
+            }
+            File.WriteAllText(Path.Combine(Util.gameDirectory!, UpdatePackageChecker.RecordFile), JsonSerializer.Serialize(record));
+            installedVersion = latestWreckMPVersion;
+            isInstalled = true;
         }
 
         public void Uninstall() {
             try {
+                foreach (var file in UpdatePackageChecker.ReadRecord(Util.gameDirectory!)?.Files.Keys ?? Enumerable.Empty<string>())
+                    File.Delete(Path.Combine(Util.gameDirectory!, file));
+                File.Delete(Path.Combine(Util.gameDirectory!, UpdatePackageChecker.RecordFile));
+                isInstalled = false;
+                installedVersion = "0.0.0.0";
+
                 Directory.GetFiles(Util.gameDirectory!, "*", SearchOption.AllDirectories).ToList().FindAll(file => Path.GetRelativePath(Util.gameDirectory!, file).Split(Path.DirectorySeparatorChar)[0] switch {
                     "BepInEx" => true,
                     _ => false

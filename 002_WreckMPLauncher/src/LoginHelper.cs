@@ -9,6 +9,7 @@ using static WreckMPLauncher.LauncherConfig;
 namespace WreckMPLauncher {
     internal partial class LoginHelper {
         public async void StartServer() {
+            StartListener();
             while (Listener.IsListening) {
                 var context = await Listener.GetContextAsync();
                 var request = context.Request;
@@ -39,13 +40,15 @@ namespace WreckMPLauncher {
         }
 
         public void StopServer(bool triggerCallback, ulong? callbackUser = default, string? callbackToken = default) {
-            MainLauncher.Instance.Dispatcher.Invoke(() => {
+            dispatcher.Invoke(() => {
                 Listener.Stop();
                 if (triggerCallback) {
                     Trace.WriteLine("Callback triggered for mod upload login");
+                    callback(callbackUser, callbackToken);
                 } else
                     Trace.WriteLine("Stopped mod upload login");
             });
+            ModlistProvider.loginCallback.TrySetResult(true);
             ModlistProvider.loginCallback.Task.ContinueWith(_ => {
                 foreach (TaskCompletionSource<bool> task in ModlistProvider.loginCallbacks) {
                     if (_.IsCompleted)

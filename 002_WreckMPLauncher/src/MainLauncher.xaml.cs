@@ -18,114 +18,13 @@ using Path = System.IO.Path;
 
 namespace WreckMPLauncher {
     public partial class MainLauncher : Window {
-        public bool finishedLoading = false;
-        public static MainLauncher Instance { get; private set; }
-
-        public const string launcherVersion = "1.1.9.2";
-
-        public static async Task CheckIfLauncherUpdated() {
-            if (UpdatePackageChecker.SkipLauncherUpdate)
-                return;
-
-            string tempPath = Path.Combine(Path.GetTempPath(), "WreckMPInstaller.exe");
-            var downloaded = File.Exists(tempPath);
-            var hashes = await Util.GetLauncherHashes();
-            if (hashes == null) {
-                if (downloaded) {
-                    Trace.WriteLine("Checking cached launcher.");
-                    using var cachedfs = File.OpenRead(tempPath);
-                    byte[] filebytes = new byte[cachedfs.Length];
-
-                    cachedfs.Read(filebytes, 0, (int)cachedfs.Length);
-                    if (Util.Sha256Hash(filebytes) == hashes?.hash) {
-                        Trace.WriteLine("Cached launcher version is the same.");
-                        Process.Start(new ProcessStartInfo {
-                            FileName = tempPath,
-                            UseShellExecute = true,
-                            Verb = "runas"
-                        });
-                        Application.Current.Shutdown();
-                        return;
-                    }
-                }
-                await Popup.Show(new TextBlock { 
-                    Inlines = {
-                        new Span(Util.CreateRun("Unable to check the status of WreckMPInstaller.exe. Please check your web connection and restart the launcher. If the issue persists, you can visit the ")),
-                        Util.CreateHyperlink("WreckMP Discord server", "https://discord.gg/example"),
-                        Util.CreateRun(" for further support.")
-                    } }, PopupButton.Ok, PopupIcon.Error, true);
-                Application.Current.Shutdown();
-                return;
-            }
-
-            if (!downloaded || Util.Sha256Hash(File.ReadAllBytes(tempPath)) != hashes?.hash) {
-                var result = await Popup.Show(new TextBlock { 
-                    Inlines = {
-                        new Span(Util.CreateRun("WreckMPLauncher has been updated. Do you wish to download and run WreckMPInstaller.exe to apply the updates?"))
-                    } }, PopupButton.YesNoCancel);
-                if (result) {
-                    if (Util.LauncherFilesMatch(File.ReadAllBytes(Assembly.GetExecutingAssembly().Location), out _)) {
-                        Process.Start(new ProcessStartInfo {
-                            FileName = tempPath,
-                            UseShellExecute = true,
-                            Verb = "runas"
-                        });
-                        Application.Current.Shutdown();
-                    } else {
-                        Popup.Show(new TextBlock { 
-                            Inlines = {
-                                new Span(Util.CreateRun("WreckMPLauncher has been updated, however WreckMPInstaller.exe has been detected to be outdated. Please download the launcher from\n\ngithub.com/example-dev/WreckMPInstaller\n\nto continue.")),
-                            } }, PopupButton.Ok, PopupIcon.Warning);
-                        Application.Current.Shutdown();
-                    }
-                }
-            } else if (downloaded) {
-                Trace.WriteLine("Launcher is updated.");
-                Process.Start(new ProcessStartInfo {
-                    FileName = tempPath,
-                    UseShellExecute = true,
-                    Verb = "runas"
-                });
-                Application.Current.Shutdown();
-            }
-        }
-
-        public static async void LaunchBetaNoAccess() {
-            if (UpdatePackageChecker.SkipLauncherUpdate)
-                return;
-
-            string tempPath = Path.Combine(Path.GetTempPath(), "WreckMPInstaller.exe");
-            if (!File.Exists(tempPath) || !UpdatePackageChecker.Installer.hasEAaccess) {
-                Trace.WriteLine("File not downloaded or no ea access");
-                return;
-            }
-
-            await Popup.Show(new TextBlock {
-                Inlines = {
-                    new Run("WreckMPInstaller.exe will now launch to select the beta version for download. You will need to open the launcher again once the process finishes.")
-                } }, PopupButton.Ok, PopupIcon.Info, true);
-
-            Process.Start(new ProcessStartInfo {
-                FileName = tempPath,
-                UseShellExecute = true,
-                Verb = "runas"
-            });
-            Application.Current.Shutdown();
-        }
-
-        public static Color lerpColor(Color a, Color b, float t) {
-            return new Color {
-                R = (byte)((b.R - a.R) * t + a.R),
-                G = (byte)((b.G - a.G) * t + a.G),
-                B = (byte)((b.B - a.B) * t + a.B),
-                A = (byte)((b.A - a.A) * t + a.A)
-            };
-        }
-
-        public MainLauncher() {
-            Instance = this;
-            InitializeComponent();
-        }
+        // Part 003's window holds these under its own names: the changelog scroller, the play
+        // button, the install button and the play group.
+        internal ScrollViewer Notes => updateNotesScroller;
+        ScrollViewer AnnounceScroll => updateNotesScroller;
+        Button PlayButton => runGameBtn;
+        Button Main => installBtn;
+        Grid Maingrid => runGameBtnGroup;
 
         private async void window_ContentRendered(object sender, EventArgs e) {
             DrawingColor.Background = new SolidColorBrush(Color.FromRgb(34, 34, 34));
@@ -393,7 +292,7 @@ namespace WreckMPLauncher {
             while (Math.Abs(to - currentValue) > 0.5) {
                 await Dispatcher.InvokeAsync(async () => {
                     double deltaTime = stopwatch.ElapsedMilliseconds;
-                    double change = (to - from) * (1 - Math.Pow(1 - 0.1, 60 * deltaTime / 1000));
+                    double change = (to - currentValue) * (1 - Math.Pow(1 - 0.1, 60 * deltaTime / 1000));
                     currentValue += change;
                     Notes.ScrollToVerticalOffset(currentValue);
                     await Task.Delay(1);
@@ -438,7 +337,7 @@ namespace WreckMPLauncher {
 
         void MouseUp(Object sender, MouseButtonEventArgs e) {
             followingMouse = false;
-            ReleaseMouseCapture();
+            AnnounceScroll.ReleaseMouseCapture();
         }
 
         int inner_count = 0;
@@ -448,7 +347,7 @@ namespace WreckMPLauncher {
             inner_count++;
             bool innerFollowingMouse = followingMouse;
             while (innerFollowingMouse && Mouse.LeftButton == MouseButtonState.Pressed) {
-                await EllipseMouseDown(sender, (MouseButtonEventArgs)e);
+                await EllipseMouseDown(sender, e as MouseButtonEventArgs);
                 await Task.Delay(1);
             }
             inner_count--;

@@ -16,7 +16,12 @@ namespace WreckMPLauncher {
                 popup.TextContent.Inlines.Add(new InlineUIContainer((TextBlock)((TextBlock)text).Clone()));
             else
                 popup.TextContent.Inlines.Add((string)text);
-            popup.Owner = MainLauncher.Instance;
+            // A window can only own others once it has been shown, which the launcher hasn't while
+            // the Login window raises popups.
+            if (MainLauncher.Instance != null && PresentationSource.FromVisual(MainLauncher.Instance) != null)
+                popup.Owner = MainLauncher.Instance;
+            else
+                popup.WindowStartupLocation = WindowStartupLocation.CenterScreen;
             popup.Topmost = bringToForeground;
 
             Storyboard? symbol = null;

@@ -26,6 +26,13 @@ namespace WreckMPLauncher
         }
 
         /// <summary>
+        /// A colour pair with no brush, for callers that only blend with LerpColor.
+        /// </summary>
+        public AnimatedBrush(uint color_off, uint color_on) : this(color_off, color_on, null)
+        {
+        }
+
+        /// <summary>
         /// Reversing t makes the backward blend start at on and end at off; e.g. off.A 0, on.A 255
         /// and t 0.5 give 127.5, which the byte cast truncates to 127.
         /// </summary>

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace WreckMPLauncher
 {
-    public class AnimatedElement
+    public partial class AnimatedElement
     {
         public int updateDelayMS = 10;
         public Action<

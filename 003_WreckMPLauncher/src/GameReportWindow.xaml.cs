@@ -119,6 +119,8 @@ namespace WreckMPLauncher
                 mouseClickAction_Update = SessionRatingClickUpdate,
                 mouseClick_customArgs = new object[] { severeIssuesBG1, severeIssuesBG2, severeIssuesFG, noIssuesBG1, noIssuesBG2, noIssuesFG, false }
             };
+            // Follows "Don't show this again" with the highlight behind it.
+            SetDontAskState();
         }
 
         private void CloseWindow()

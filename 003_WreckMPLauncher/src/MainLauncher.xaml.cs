@@ -105,6 +105,9 @@ namespace WreckMPLauncher
 			// The startup work is async and reads laid-out sizes such as ActualHeight, so it runs
 			// on Loaded rather than in the constructor.
 			Loaded += MainLauncher_Loaded;
+			// The changelog's page dots, the first one focused.
+			AnnounceScroll.Tag = new Ellipse[] { pageDot1, pageDot2, pageDot3 };
+			focusedEllipse = pageDot1;
 			Instance = this;
 		}
 
@@ -139,9 +142,10 @@ namespace WreckMPLauncher
 		{
             try
             {
+				LogStartupDebug();
 				LoadingProgress = 0;
 
-				installer = new Installer();
+				installer = UpdatePackageChecker.Installer;
 				await installer.LoadRemoteFields();
 
 				modlistProvider = new ModlistProvider(installer.mscDir);

@@ -18,7 +18,8 @@ namespace WreckMPLauncher
 {
     public class RemoteServer
     {
-        static readonly string[] endpoints = new string[] {
+        // The Endpoints setting, when set, points the launcher at other servers.
+        internal static readonly string[] endpoints = !string.IsNullOrEmpty(LauncherConfig.Endpoints) ? LauncherConfig.Endpoints.Split(' ') : new string[] {
             "https://launcher.example:2443/",
             "https://mirror.example/"
         };
@@ -28,7 +29,7 @@ namespace WreckMPLauncher
         /// Index into endpoints shared by all requests; it is persisted through LauncherConfig
         /// whenever a failure changes it.
         /// </summary>
-        static int endpointIndex = 0;
+        internal static int endpointIndex = 0;
 
         public static bool serversReachable = true;
         public static bool downloadUseDebugUrl = false;
@@ -47,9 +48,10 @@ namespace WreckMPLauncher
                 endpointIndex = 0;
             }
             SetEndpoint(false);
+            LauncherConfig.LastRanVersion = MainLauncher.launcherVersion;
         }
 
-        static void SetEndpoint(bool writeToReg)
+        internal static void SetEndpoint(bool writeToReg)
         {
             if (writeToReg)
             {
@@ -176,13 +178,15 @@ namespace WreckMPLauncher
                 // This uses WebClient with a full URL so the supplied handler receives download
                 // progress; when downloadUseDebugUrl is set, debugUrl replaces the current
                 // endpoint.
-                return await wc.DownloadDataTaskAsync(
+                var data = await wc.DownloadDataTaskAsync(
                   (downloadUseDebugUrl ? debugUrl : endpoints[endpointIndex]) +
                     "mods/download?deviceuuid=" + deviceuuid +
                     "&modid=" + (
                     betaBranch ? "BeerMP" : "BeerMPpublicrelease"
                   )
                 );
+                Endpoint.finish_count++;
+                return data;
             }
             catch (Exception ex)
             {

@@ -60,5 +60,53 @@ namespace WreckMPLauncher.Properties {
                 this["GameDirectory"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("-1")]
+        public int EndpointIndex {
+            get {
+                return ((int)(this["EndpointIndex"]));
+            }
+            set {
+                this["EndpointIndex"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("2000-01-01")]
+        public global::System.DateTime EndpointIndexTime {
+            get {
+                return ((global::System.DateTime)(this["EndpointIndexTime"]));
+            }
+            set {
+                this["EndpointIndexTime"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string LastRanVersion {
+            get {
+                return ((string)(this["LastRanVersion"]));
+            }
+            set {
+                this["LastRanVersion"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string Endpoints {
+            get {
+                return ((string)(this["Endpoints"]));
+            }
+            set {
+                this["Endpoints"] = value;
+            }
+        }
     }
 }
