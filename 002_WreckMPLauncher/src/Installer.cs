@@ -76,6 +76,10 @@ namespace WreckMPLauncher {
             mscDir = Util.gameDirectory ?? throw new DirectoryNotFoundException($"The game (Steam app {Util.SteamAppId}) was not found in Steam's library folders.");
             // The branch box may show Beta without access, for its changelog, without saving it.
             usingEAbranch = usingEAbranch || LauncherConfig.SelectedBranch == 1;
+            // Read before the first request, so the install state is known while the servers answer.
+            var record = UpdatePackageChecker.ReadRecord(mscDir);
+            isInstalled = record != null && record.AppBranch == (usingEAbranch ? "beta" : "stable");
+            installedVersion = isInstalled ? record!.AppVersion! : "0.0.0.0";
             machineGUID = MainLauncher.GetMachineGUID();
             hasEAaccess = await RemoteServer.GetUserBetaAccess(machineGUID);
             if (RemoteServer.serversReachable) {
@@ -95,9 +99,6 @@ namespace WreckMPLauncher {
                 }
             }
 
-            var record = UpdatePackageChecker.ReadRecord(mscDir);
-            isInstalled = record != null && record.AppBranch == (usingEAbranch ? "beta" : "stable");
-            installedVersion = isInstalled ? record!.AppVersion! : "0.0.0.0";
             UpdatePackageChecker.InternalIsUpdateAvailable();
         }
 

@@ -328,7 +328,6 @@ namespace WreckMPLauncher {
         void MouseDown(Object sender, MouseButtonEventArgs e) {
             if (e.ClickCount == 1) {
                 followingMouse = true;
-                Mouse.Capture(AnnounceScroll);
                 Dispatcher.Invoke(() => EllipseMouseDown(sender, e).ConfigureAwait(false));
                 return;
             }
@@ -337,7 +336,7 @@ namespace WreckMPLauncher {
 
         void MouseUp(Object sender, MouseButtonEventArgs e) {
             followingMouse = false;
-            AnnounceScroll.ReleaseMouseCapture();
+            ReleaseMouseCapture();
         }
 
         int inner_count = 0;
