@@ -386,8 +386,11 @@ namespace WreckMPLauncher {
             Interlocked.Exchange(ref changing, 0x0);
             await action;
             if (validator.Validate()) {
-                int new_index = Math.Clamp(index - (last_direction > 0 ? 1 : 0), 0, ellipses.Length - 1);
+                int new_index = Math.Clamp(index - (e.Delta > 0 ? 1 : -1), 0, ellipses.Length - 1);
                 var newel = ellipses[new_index];
+                focusedEllipse.BeginStoryboard((Storyboard)Application.Current.Resources["minimize"]);
+                focusedEllipse = newel;
+                newel.BeginStoryboard((Storyboard)Application.Current.Resources["maximize"]);
 
                 this.animating = false;
                 await EllipseMouseDown(sender, new MouseButtonEventArgs(e.MouseDevice, 0, MouseButton.Left) { RoutedEvent = MouseDownEvent });
