@@ -133,6 +133,24 @@ namespace WreckMPLauncher.Tests
         }
 
         [Fact]
+        public async Task BetaWithoutAccessDownloadsNothing()
+        {
+            var installer = UpdatePackageChecker.Installer;
+            installer.usingEAbranch = true;
+            installer.hasEAaccess = false;
+            Setup.Server.Requests.Clear();
+            try
+            {
+                Assert.False(await PackageDownload.DownloadBepInEx());
+                Assert.Empty(Setup.Server.Requests);
+            }
+            finally
+            {
+                installer.usingEAbranch = false;
+            }
+        }
+
+        [Fact]
         public async Task CancelledDownloadInstallsNothing()
         {
             PackageDownload.needCancelDownload = true;

@@ -30,10 +30,13 @@ namespace WreckMPLauncher {
         public static List<string> needMismatchNames = new List<string>();
 
         /// <summary>
-        /// Returns whether the package was downloaded and installed.
+        /// Returns whether the package was downloaded and installed. The beta branch is only
+        /// downloaded with beta access, as INSTALL does.
         /// </summary>
         public static async Task<bool> DownloadBepInEx() {
             var installer = UpdatePackageChecker.Installer;
+            if (installer.usingEAbranch && !installer.hasEAaccess)
+                return false;
             downloading = true;
             try {
                 var package = await RemoteServer.DownloadWreckMP(installer.usingEAbranch, installer.machineGUID, null);
