@@ -375,8 +375,6 @@ namespace WreckMPLauncher {
                 // bounce
                 VscrollAnimation(e.Delta > 0 ? -1 : Notes.ScrollableHeight + 1).ConfigureAwait(false);
                 await Task.Delay(100);
-                while (Interlocked.Exchange(ref changing, 0x1) != 0x0)
-                    await Task.Delay(1);
                 VscrollAnimation(index == 0 ? 0 : Notes.ScrollableHeight).ConfigureAwait(false);
                 await Task.Delay(50);
             } else {
