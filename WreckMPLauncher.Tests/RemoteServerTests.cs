@@ -64,6 +64,20 @@ namespace WreckMPLauncher.Tests
         }
 
         [Fact]
+        public async Task SignInReadsAnErrorPageAsNoAnswer()
+        {
+            Setup.UseLiveEndpoint();
+            var errorPage = Encoding.UTF8.GetBytes("<html>502 Bad Gateway</html>");
+            Setup.Server.Responses["users/getid?username=player"] = Encoding.UTF8.GetBytes("42");
+            Setup.Server.Responses["users/getid?username=nobody"] = errorPage;
+            Setup.Server.Responses["devices/linkstatus"] = errorPage;
+
+            Assert.Equal(42UL, await RemoteServer.GetUserID("player"));
+            Assert.Null(await RemoteServer.GetUserID("nobody"));
+            Assert.Null(await RemoteServer.GetLinkedDeviceUUID(42, "token"));
+        }
+
+        [Fact]
         public void StartReusesTheSavedEndpointOnlyWhenRecentAndSameVersion()
         {
             try

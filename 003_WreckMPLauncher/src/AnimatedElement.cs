@@ -109,7 +109,7 @@ namespace WreckMPLauncher
         private async Task MouseClickEvent_Animated(MouseButtonEventArgs e)
         {
             float step =
-              1 / (mouseOverTransitionLength * 1000 / updateDelayMS);
+              1 / (mouseClickAnimationLength * 1000 / updateDelayMS);
             for (float t = 0; t <= 1; t = MathF.Round(t + step, 5))
             {
                 mouseClickAction_Update?.Invoke(

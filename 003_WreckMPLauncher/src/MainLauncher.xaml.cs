@@ -568,12 +568,13 @@ namespace WreckMPLauncher
 
 			loading.Visibility = Visibility.Visible;
 			runGameBtnGroup.Visibility = Visibility.Hidden;
-			// Inserted before the game starts and reverted only after its process exits.
+			// Inserted before the game starts and reverted after its process exits, or when it
+			// doesn't start.
 			installer.InsertDoorstopConfig();
 			
 			// start the game
 			string path = "steam://rungameid/516750/";
-			var steamStart = new Process
+			using var steamStart = new Process
 			{
 				StartInfo = new ProcessStartInfo(path)
 				{
@@ -593,6 +594,7 @@ namespace WreckMPLauncher
 				if (timer == (300 * 1000 / 100))
 				{
 					await Popup.Show("The game didn't start in 5 minutes", PopupButton.Ok, PopupIcon.Error);
+					installer.RevertDoorstopConfig();
 					loading.Visibility = Visibility.Hidden;
 					runGameBtnGroup.Visibility = Visibility.Visible;
 					return;
@@ -621,6 +623,7 @@ namespace WreckMPLauncher
 				}
 				await Task.Delay(1000);
 			}
+			foreach (var m in msc) m.Dispose();
 			installer.RevertDoorstopConfig();
 			RevertSave();
 			// The report dialog appears only when the installed version equals the latest one.
@@ -755,6 +758,12 @@ namespace WreckMPLauncher
 			// Through BadLogin, logging out also deletes the auth file and uninstalls an installed
 			// mod, without the outdated-login popup.
 			BadLogin(true, false);
+			if (!installer.isInstalled)
+			{
+				runGameBtnGroup.Visibility = uninstallBtn.Visibility = Visibility.Hidden;
+				installBtn.Visibility = Visibility.Visible;
+				ScaleChangelog();
+			}
 			logoutBtn.Visibility = Visibility.Hidden;
 			loginBtn.Visibility = Visibility.Visible;
 			welcomeText.Content = "Welcome! (Not logged in)";

@@ -77,10 +77,10 @@ namespace WreckMPLauncher
 
         public static async Task<ulong?> GetUserID(string username)
         {
-            string res = await GET("users/getid?username=" + username);
-            // An empty or failed reply means no such user; otherwise the body is parsed as a
-            // decimal id.
-            return string.IsNullOrEmpty(res) ? null : ulong.Parse(res);
+            string res = await GET("users/getid?username=" + Uri.EscapeDataString(username));
+            // An empty, failed or non-numeric reply means no such user; otherwise the body is
+            // parsed as a decimal id.
+            return ulong.TryParse(res, out ulong id) ? id : null;
         }
 
         public static async Task<string> GetLinkedDeviceUUID(ulong userid, string token)
@@ -300,8 +300,16 @@ namespace WreckMPLauncher
             if (json == null) return null;
             // IncludeFields makes the serializer bind public fields as well as properties.
             var serializeOptions = new JsonSerializerOptions() { IncludeFields = true };
-            T data = JsonSerializer.Deserialize<T>(json, serializeOptions);
-            return data;
+            try
+            {
+                T data = JsonSerializer.Deserialize<T>(json, serializeOptions);
+                return data;
+            }
+            catch (JsonException)
+            {
+                // A body that is not JSON, such as an error page, counts as no reply.
+                return null;
+            }
         }
     }
 }
