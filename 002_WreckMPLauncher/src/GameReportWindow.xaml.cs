@@ -14,13 +14,13 @@ namespace WreckMPLauncher {
         bool ignoreBool = false;
         async void SetDontAskState() {
             var bPrevValue = true;
+            var targetColorF = borderHighlight.Background;
+            var HighlightColor = ((SolidColorBrush)targetColorF).Color;
             while(true) {
                 var bNewValue = dontShowAgain_Value;
 
                 if (bPrevValue != bNewValue) {
 
-                    var targetColorF = borderHighlight.Background;
-                    var HighlightColor = ((SolidColorBrush)targetColorF).Color;
                     var prevColor = Color.FromArgb(
                         HighlightColor.A,
                         HighlightColor.R, 
@@ -58,7 +58,7 @@ namespace WreckMPLauncher {
                     _ = TaskEx.AltWay.Execute(async () => {
                         ignoreBool = true;
                         dontAsk.Background.BeginAnimation(SolidColorBrush.ColorProperty, bgA);
-                        dontAsk.Background.BeginAnimation(OpacityProperty, aA);
+                        dontAsk.Background.BeginAnimation(SolidColorBrush.OpacityProperty, aA);
                         ignoreBool = false;
                         await Task.Delay(100);
                         return true;

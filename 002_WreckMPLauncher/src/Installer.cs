@@ -160,7 +160,7 @@ namespace WreckMPLauncher {
                 Trace.TraceInformation("Succesfully uninstalled BepInEx");
                 Trace.Flush();
             } catch (Exception e) {
-                Popup.Show("Your game is running, please stop running the game and try again.", PopupButton.Ok, PopupIcon.Error);
+                Popup.Show(ModSync.HasGameRunning() ? "Your game is running, please stop running the game and try again." : "Failed to uninstall WreckMP: " + e.Message, PopupButton.Ok, PopupIcon.Error);
                 Trace.TraceError("Failed to uninstall BepInEx: " + e);
                 Trace.Flush();
             }

@@ -28,6 +28,7 @@ namespace WreckMPLauncher {
                         context.Response.StatusCode = 200;
                         stream.Close();
                         StopServer(true, SteamID, token);
+                        return;
                     }
                     catch (Exception e) {
                         Trace.TraceError("Failed to login to mod upload service: " + e.ToString());
@@ -48,11 +49,11 @@ namespace WreckMPLauncher {
                 } else
                     Trace.WriteLine("Stopped mod upload login");
             });
-            ModlistProvider.loginCallback.TrySetResult(true);
+            ModlistProvider.loginCallback.TrySetResult(callbackUser != null);
             ModlistProvider.loginCallback.Task.ContinueWith(_ => {
                 foreach (TaskCompletionSource<bool> task in ModlistProvider.loginCallbacks) {
                     if (_.IsCompleted)
-                        task.SetResult(true);
+                        task.SetResult(_.Result);
                 }
             });
         }

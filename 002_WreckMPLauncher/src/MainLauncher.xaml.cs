@@ -100,7 +100,7 @@ namespace WreckMPLauncher {
                 if (finishedLoading)
                     return;
 
-                trust_check();
+                await trust_check();
             } catch (Exception ex) {
                 Trace.TraceError(ex.ToString());
                 await Popup.Show(new TextBlock {
@@ -112,7 +112,7 @@ namespace WreckMPLauncher {
             }
         }
 
-        private async void trust_check() {
+        private async Task trust_check() {
             bool atleast_one_mismatch = false;
             int attempts = 0;
             List<string>? vnames = null;
@@ -245,7 +245,6 @@ namespace WreckMPLauncher {
         private async void PingEndpoints_Click(object sender, RoutedEventArgs e) {
             EndpointSelector.BeginStoryboard((Storyboard)Application.Current.Resources["dropDown"]);
 
-            EndpointFi.Children.Clear();
             if (Endpoint.finish_count > 0) {
                 var result = await Popup.Show(new TextBlock {
                     Text = "Selecting a different endpoint will reset your progress off the current endpoint. Stop now?"
@@ -257,6 +256,7 @@ namespace WreckMPLauncher {
                 } else
                     return;
             }
+            EndpointFi.Children.Clear();
             Endpoint.PingAllEndpoints();
         }
 
@@ -272,7 +272,7 @@ namespace WreckMPLauncher {
             double count = 0;
             Trace.WriteLine(to + " " + Notes.ScrollableHeight);
             while (Math.Abs(to - currentValue) > 0.5 && count < 50) {
-                Thread.Sleep((int)((500f / 50) * Math.Sqrt(count)));
+                await Task.Delay((int)((500f / 50) * Math.Sqrt(count)));
                 count++;
                 currentValue = Math.Clamp(from - ((from - to) / 50) * count, 0, Notes.ScrollableHeight);
                 Trace.WriteLine(currentValue + " " + ((from - to) / 50) * count);
@@ -373,12 +373,12 @@ namespace WreckMPLauncher {
             this.animating = true;
             if ((index == 0 && e.Delta > 0) || (index >= ellipses.Length - 1 && e.Delta < 0)) {
                 // bounce
-                VscrollAnimation(e.Delta > 0 ? -1 : Notes.ScrollableHeight + 1).ConfigureAwait(false);
+                await VscrollAnimation(e.Delta > 0 ? -1 : Notes.ScrollableHeight + 1);
                 await Task.Delay(100);
-                VscrollAnimation(index == 0 ? 0 : Notes.ScrollableHeight).ConfigureAwait(false);
+                await VscrollAnimation(index == 0 ? 0 : Notes.ScrollableHeight);
                 await Task.Delay(50);
             } else {
-                VscrollAnimation(Notes.VerticalOffset + 16 * e.Delta).ConfigureAwait(false);
+                await VscrollAnimation(Notes.VerticalOffset + 16 * e.Delta);
             }
             await reset;
             Interlocked.Exchange(ref changing, 0x0);

@@ -15,9 +15,9 @@ namespace WreckMPLauncher {
                 Process parent = Process.GetProcessById((int)pbi.InheritedFromUniqueProcessId);
                 return parent;
             }
-            catch (Win32Exception ex) {
+            catch (Exception ex) when (ex is Win32Exception || ex is ArgumentException) {
             }
-            return new Process();
+            return null;
         }
 
         [StructLayout(LayoutKind.Sequential)]
