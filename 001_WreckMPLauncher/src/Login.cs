@@ -40,9 +40,9 @@ public partial class Login : Window
 
 	public static async Task<string?> GetDeviceUUIDByAccount(LoginResponse auth)
 	{
-		HttpClient client = new();
+		using HttpClient client = new();
 
-		var response = await client.GetAsync(MainWindow.serverUrl + $"device?token={auth.token}&uuid={auth.uuid}");
+		using var response = await client.GetAsync(MainWindow.serverUrl + $"device?token={auth.token}&uuid={auth.uuid}");
 
 		if (response.StatusCode != System.Net.HttpStatusCode.OK)
 			return null;
@@ -54,9 +54,9 @@ public partial class Login : Window
 
 	public static async Task<bool> SetDeviceUUIDByAccount(LoginResponse auth, string? deviceuuid)
 	{
-		HttpClient client = new();
+		using HttpClient client = new();
 
-		var response = await client.PostAsync(MainWindow.serverUrl + $"device?uuid={auth.uuid}&token={auth.token}&deviceuuid={deviceuuid}", null);
+		using var response = await client.PostAsync(MainWindow.serverUrl + $"device?uuid={auth.uuid}&token={auth.token}&deviceuuid={deviceuuid}", null);
 
 		if (response.StatusCode != System.Net.HttpStatusCode.OK)
 			return false;
@@ -67,9 +67,9 @@ public partial class Login : Window
 
 	public static async Task<bool> UserHasAccessToEA(string deviceuuid)
 	{
-		var client = new HttpClient();
+		using var client = new HttpClient();
 
-		var response = await client.GetAsync(MainWindow.serverUrl + $"launcher_access?device={deviceuuid}");
+		using var response = await client.GetAsync(MainWindow.serverUrl + $"launcher_access?device={deviceuuid}");
 		if (response.StatusCode != System.Net.HttpStatusCode.OK)
 			return false;
 

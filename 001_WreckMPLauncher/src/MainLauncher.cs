@@ -23,7 +23,7 @@ public partial class MainLauncher : Window
 	{
 		if (OperatingSystem.IsWindows())
 		{
-			var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography");
+			using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Cryptography");
 			if (key == null)
 				return Guid.NewGuid().ToString();
 
