@@ -154,7 +154,7 @@ namespace WreckMPLauncher {
 
                 File.Delete(Path.Combine(Util.gameDirectory!, "doorstop_config.dll"));
                 File.Delete(Path.Combine(Util.gameDirectory!, "doorstop_config.ini"));
-                File.Delete(Path.Combine(Util.gameDirectory!, "doorstop_libs", "coreclr.dll"));
+                if (Directory.Exists(Path.Combine(Util.gameDirectory!, "doorstop_libs"))) File.Delete(Path.Combine(Util.gameDirectory!, "doorstop_libs", "coreclr.dll"));
                 File.Delete(Path.Combine(Util.gameDirectory!, "Wreckfest_x64_DX12.exe"));
 
                 Trace.TraceInformation("Succesfully uninstalled BepInEx");
