@@ -49,7 +49,7 @@ namespace WreckMPLauncher {
                 } else
                     Trace.WriteLine("Stopped mod upload login");
             });
-            ModlistProvider.loginCallback.TrySetResult(callbackUser != null);
+            ModlistProvider.loginCallback.TrySetResult(callbackUser != null && callbackToken != null);
             ModlistProvider.loginCallback.Task.ContinueWith(_ => {
                 foreach (TaskCompletionSource<bool> task in ModlistProvider.loginCallbacks) {
                     if (_.IsCompleted)
