@@ -60,7 +60,7 @@ namespace WreckMPLauncher {
     /// </summary>
     class PopupImages {
         public object GetObject(string name) {
-            return new BitmapImage(new Uri($"pack://application:,,,/002_WreckMPLauncher/src/Resources/{name}.png"));
+            return new BitmapImage(new Uri($"pack://application:,,,/Resources/{name}.png"));
         }
     }
 
