@@ -57,12 +57,12 @@ namespace WreckMPLauncher {
                     MainWindow.Instance.update_process_completed = 1;
                     MainWindow.Instance.update_process_forced = 0;
                     MainWindow.Instance.Dispatcher.Invoke(() => MainWindow.Instance.Update(0));
-                    MainLauncher.Instance.Notes.ScrollToVerticalOffset(0);
+                    MainLauncher.Instance.updateNotesScroller.ScrollToVerticalOffset(0);
                     return true;
                 }
 
                 Popup.Show("All optional features have been successfully enabled!", PopupButton.Ok, PopupIcon.Info);
-                MainLauncher.Instance.Notes.ScrollToVerticalOffset(0);
+                MainLauncher.Instance.updateNotesScroller.ScrollToVerticalOffset(0);
                 return true;
             }
             return true;

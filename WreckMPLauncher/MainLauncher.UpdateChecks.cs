@@ -18,14 +18,6 @@ using Path = System.IO.Path;
 
 namespace WreckMPLauncher {
     public partial class MainLauncher : Window {
-        // Part 003's window holds these under its own names: the changelog scroller, the play
-        // button, the install button and the play group.
-        internal ScrollViewer Notes => updateNotesScroller;
-        ScrollViewer AnnounceScroll => updateNotesScroller;
-        Button PlayButton => runGameBtn;
-        Button Main => installBtn;
-        Grid Maingrid => runGameBtnGroup;
-
         private async void window_ContentRendered(object sender, EventArgs e) {
             DrawingColor.Background = new SolidColorBrush(Color.FromRgb(34, 34, 34));
 
@@ -53,12 +45,12 @@ namespace WreckMPLauncher {
             Launcher.BeginStoryboard((Storyboard)Application.Current.Resources["show"]);
 
             if (UpdatePackageChecker.Installer.installedVersion != "0.0.0.0") {
-                Main.Visibility = Visibility.Hidden;
-                Maingrid.Visibility = Visibility.Visible;
+                installBtn.Visibility = Visibility.Hidden;
+                runGameBtnGroup.Visibility = Visibility.Visible;
 
                 if (UpdatePackageChecker.UvanillaInstalled) {
                     VanillaNotice.Visibility = Visibility.Visible;
-                    PlayButton.IsEnabled = false;
+                    runGameBtn.IsEnabled = false;
                     withForceUpdate.IsEnabled = false;
                     WreckMPNotice.Visibility = Visibility.Hidden;
                 }
@@ -67,8 +59,8 @@ namespace WreckMPLauncher {
                     ScrollToTop();
                 }
             } else {
-                Main.Visibility = Visibility.Visible;
-                Maingrid.Visibility = Visibility.Hidden;
+                installBtn.Visibility = Visibility.Visible;
+                runGameBtnGroup.Visibility = Visibility.Hidden;
             }
 
             if (UpdatePackageChecker.IsOnline && UpdatePackageChecker.Installer.isInstalled && UpdatePackageChecker.NewVersion && !string.IsNullOrEmpty(UpdatePackageChecker.manifest?.RequiredMarathonVersion) && Util.CompareVersions(Versioning.MarathonVersion, new Version(UpdatePackageChecker.manifest.RequiredMarathonVersion)) < 0 && UpdatePackageChecker.manifest?.RequiredMarathonVersion != "0.0.0.0") {
@@ -216,7 +208,7 @@ namespace WreckMPLauncher {
                         new Span(Util.CreateRun("Installation verification complete."))
                     }
                 });
-                Notes.ScrollToVerticalOffset(0);
+                updateNotesScroller.ScrollToVerticalOffset(0);
             }
             MainWindow.Instance.update_process_completed = 1;
             MainWindow.Instance.update_process_forced = 0;
@@ -266,17 +258,17 @@ namespace WreckMPLauncher {
             this.animating = true;
             var t1 = Task.Delay(500);
             ScrollToTopButton.Visibility = Visibility.Visible; ScrollToTopButton.BeginStoryboard((Storyboard)Application.Current.Resources["upscrollshow"]);
-            var hscroll = Notes.HorizontalOffset;
-            double from = Notes.VerticalOffset;
+            var hscroll = updateNotesScroller.HorizontalOffset;
+            double from = updateNotesScroller.VerticalOffset;
             double currentValue = from;
             double count = 0;
-            Trace.WriteLine(to + " " + Notes.ScrollableHeight);
+            Trace.WriteLine(to + " " + updateNotesScroller.ScrollableHeight);
             while (Math.Abs(to - currentValue) > 0.5 && count < 50) {
                 await Task.Delay((int)((500f / 50) * Math.Sqrt(count)));
                 count++;
-                currentValue = Math.Clamp(from - ((from - to) / 50) * count, 0, Notes.ScrollableHeight);
+                currentValue = Math.Clamp(from - ((from - to) / 50) * count, 0, updateNotesScroller.ScrollableHeight);
                 Trace.WriteLine(currentValue + " " + ((from - to) / 50) * count);
-                Dispatcher.Invoke(() => Notes.ScrollToVerticalOffset(currentValue));
+                Dispatcher.Invoke(() => updateNotesScroller.ScrollToVerticalOffset(currentValue));
             }
             await t1;
             animating = false;
@@ -284,8 +276,8 @@ namespace WreckMPLauncher {
 
         private async Task VscrollAnimation2(double to) {
             this.animating = true;
-            var hscroll = Notes.HorizontalOffset;
-            double from = Notes.VerticalOffset;
+            var hscroll = updateNotesScroller.HorizontalOffset;
+            double from = updateNotesScroller.VerticalOffset;
             Stopwatch stopwatch = Stopwatch.StartNew();
             double currentValue = from;
             const double easing = 0.12;
@@ -294,7 +286,7 @@ namespace WreckMPLauncher {
                     double deltaTime = stopwatch.ElapsedMilliseconds;
                     double change = (to - currentValue) * (1 - Math.Pow(1 - 0.1, 60 * deltaTime / 1000));
                     currentValue += change;
-                    Notes.ScrollToVerticalOffset(currentValue);
+                    updateNotesScroller.ScrollToVerticalOffset(currentValue);
                     await Task.Delay(1);
                 });
             }
@@ -302,12 +294,12 @@ namespace WreckMPLauncher {
         }
 
         void ScrollToTop() {
-            Dispatcher.Invoke(() => VscrollAnimation(Notes.HorizontalOffset > 0 ? -1 : 0).ConfigureAwait(false));
+            Dispatcher.Invoke(() => VscrollAnimation(updateNotesScroller.HorizontalOffset > 0 ? -1 : 0).ConfigureAwait(false));
         }
 
         private static Ellipse focusedEllipse;
         async Task EllipseMouseDown(Object sender, MouseButtonEventArgs e) {
-            var ellipses = ((Ellipse[])((dynamic)AnnounceScroll).Tag);
+            var ellipses = (Ellipse[])updateNotesScroller.Tag;
             for (int i = 0; i < ellipses.Length; i++) {
                 var el = ellipses[i];
                 if (el.IsMouseOver && el != focusedEllipse) {
@@ -321,7 +313,7 @@ namespace WreckMPLauncher {
             }
             if (animating)
                 return;
-            await VscrollAnimation2(Math.Max(0, AnnounceScroll.ExtentHeight - AnnounceScroll.ViewportHeight) / (ellipses.Length - 1) * Array.IndexOf(ellipses, focusedEllipse));
+            await VscrollAnimation2(Math.Max(0, updateNotesScroller.ExtentHeight - updateNotesScroller.ViewportHeight) / (ellipses.Length - 1) * Array.IndexOf(ellipses, focusedEllipse));
         }
 
         bool followingMouse = false;
@@ -357,7 +349,7 @@ namespace WreckMPLauncher {
         async void mousewheel_Ring(Object sender, MouseWheelEventArgs e) {
             while (Interlocked.Exchange(ref changing, 0x1) != 0x0)
                 await Task.Delay(1);
-            var ellipses = ((Ellipse[])((dynamic)AnnounceScroll).Tag);
+            var ellipses = (Ellipse[])updateNotesScroller.Tag;
             while (focusedEllipse == null)
                 await Task.Delay(1);
             int index = Array.IndexOf(ellipses, focusedEllipse);
@@ -373,12 +365,12 @@ namespace WreckMPLauncher {
             this.animating = true;
             if ((index == 0 && e.Delta > 0) || (index >= ellipses.Length - 1 && e.Delta < 0)) {
                 // bounce
-                await VscrollAnimation(e.Delta > 0 ? -1 : Notes.ScrollableHeight + 1);
+                await VscrollAnimation(e.Delta > 0 ? -1 : updateNotesScroller.ScrollableHeight + 1);
                 await Task.Delay(100);
-                await VscrollAnimation(index == 0 ? 0 : Notes.ScrollableHeight);
+                await VscrollAnimation(index == 0 ? 0 : updateNotesScroller.ScrollableHeight);
                 await Task.Delay(50);
             } else {
-                await VscrollAnimation(Notes.VerticalOffset + 16 * e.Delta);
+                await VscrollAnimation(updateNotesScroller.VerticalOffset + 16 * e.Delta);
             }
             await reset;
             Interlocked.Exchange(ref changing, 0x0);

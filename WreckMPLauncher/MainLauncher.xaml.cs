@@ -106,7 +106,7 @@ namespace WreckMPLauncher
 			// on Loaded rather than in the constructor.
 			Loaded += MainLauncher_Loaded;
 			// The changelog's page dots, the first one focused.
-			AnnounceScroll.Tag = new Ellipse[] { pageDot1, pageDot2, pageDot3 };
+			updateNotesScroller.Tag = new Ellipse[] { pageDot1, pageDot2, pageDot3 };
 			focusedEllipse = pageDot1;
 			Instance = this;
 		}
