@@ -81,7 +81,7 @@ namespace WreckMPLauncher.Tests
             var installer = new Installer();
             installer.InsertDoorstopConfig();
 
-            var redirector = InDir(MScoreWriter.RedirectorFile);
+            var redirector = InDir(RedirectorWriter.RedirectorFile);
             var entries = File.ReadAllLines(redirector);
             Assert.Equal(2, entries.Length);
             Assert.Equal("LETHAL COMPANY!DOORSTOP_CONFIG_FILE_PATH", entries[0]);
@@ -98,11 +98,11 @@ namespace WreckMPLauncher.Tests
         public void ResettingAReferenceKeepsTheOtherPairsInOrder()
         {
             foreach (var entry in new[] { "A", "1", "B", "2", "A", "3", "C", "4" })
-                MScoreWriter.AppendStringToRedirectorPair(dir, entry, MScoreWriter.DefaultDelimiter);
+                RedirectorWriter.AppendStringToRedirectorPair(dir, entry, RedirectorWriter.DefaultDelimiter);
 
-            MScoreWriter.ResetAllPairsWithReference(dir, "A");
+            RedirectorWriter.ResetAllPairsWithReference(dir, "A");
 
-            Assert.Equal(new[] { "B", "2", "C", "4" }, File.ReadAllLines(InDir(MScoreWriter.RedirectorFile)));
+            Assert.Equal(new[] { "B", "2", "C", "4" }, File.ReadAllLines(InDir(RedirectorWriter.RedirectorFile)));
         }
     }
 

@@ -3,7 +3,7 @@ namespace WreckMPLauncher
 	internal static partial class ByteArrayExtensions
 	{
 		/// <summary>
-		/// Sets a single bit at a specified index; the setter twin of GetBitR.
+		/// Sets a single bit at a specified index; the setter twin of GetBit.
 		/// </summary>
 		/// <param name="bytearray">The byte array</param>
 		/// <param name="bit">The specified index</param>

@@ -14,7 +14,7 @@ namespace WreckMPLauncher
 		public static byte[] Encode(this byte[] cleardata, byte[] password)
 		{
 			for (var bit = 0L; bit < cleardata.LongLength * 8; bit++)
-				cleardata.SetBit(bit, cleardata.GetBitR(bit) ^ password.GetBitR(bit));
+				cleardata.SetBit(bit, cleardata.GetBit(bit) ^ password.GetBit(bit));
 
 			return cleardata;
 		}
@@ -28,7 +28,7 @@ namespace WreckMPLauncher
 		public static byte[] Decode(this byte[] cryptdata, byte[] password)
 		{
 			for (var bit = 0L; bit < cryptdata.LongLength * 8; bit++)
-				cryptdata.SetBit(bit, cryptdata.GetBitR(bit) ^ password.GetBitR(bit));
+				cryptdata.SetBit(bit, cryptdata.GetBit(bit) ^ password.GetBit(bit));
 
 			return cryptdata;
 		}
@@ -39,7 +39,7 @@ namespace WreckMPLauncher
 		/// <param name="bytearray">The byte array</param>
 		/// <param name="bit">The specified index</param>
 		/// <returns>The value of the bit at the bit index</returns>
-		public static bool GetBitR(this byte[] bytearray, long bit)
+		public static bool GetBit(this byte[] bytearray, long bit)
 		{
 			return (bytearray[bit / 8] & (1 << (int)(bit % 8))) != 0;
 		}

@@ -55,7 +55,7 @@ namespace WreckMPLauncher {
                         Duration = new Duration(TimeSpan.FromMilliseconds(250)),
                         FillBehavior = FillBehavior.HoldEnd,
                     };
-                    _ = TaskEx.AltWay.Execute(async () => {
+                    _ = TaskEx.OnCallerThread.Execute(async () => {
                         ignoreBool = true;
                         dontAsk.Background.BeginAnimation(SolidColorBrush.ColorProperty, bgA);
                         dontAsk.Background.BeginAnimation(SolidColorBrush.OpacityProperty, aA);

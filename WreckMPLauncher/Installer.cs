@@ -106,14 +106,14 @@ namespace WreckMPLauncher {
             var d = Path.Combine(Path.GetTempPath(), "wreckmpdoorstopconfig" + Util.RandomString(16) + ".ini");
             File.WriteAllText(d,
                 $"[General]\ntargetAssembly={Path.Combine(Util.gameDirectory!, "BepInEx", "core", "BepInEx.Preloader.dll")}\n");
-            MScoreWriter.AppendStringToRedirectorPair(Util.gameDirectory, "LETHAL COMPANY!DOORSTOP_CONFIG_FILE_PATH",
-            MScoreWriter.DefaultDelimiter);
-            MScoreWriter.AppendStringToRedirectorPair(Util.gameDirectory, d, MScoreWriter.DefaultDelimiter);
+            RedirectorWriter.AppendStringToRedirectorPair(Util.gameDirectory, "LETHAL COMPANY!DOORSTOP_CONFIG_FILE_PATH",
+            RedirectorWriter.DefaultDelimiter);
+            RedirectorWriter.AppendStringToRedirectorPair(Util.gameDirectory, d, RedirectorWriter.DefaultDelimiter);
         }
 
         public void RevertDoorstopConfig() {
-            MScoreWriter.ResetAllPairsWithReference(Util.gameDirectory, "LETHAL COMPANY!DOORSTOP_CONFIG_FILE_PATH");
-            MScoreWriter.ResetAllPairsWithReference(Util.gameDirectory, "DOORSTOP_CONFIG_FILE_PATH");
+            RedirectorWriter.ResetAllPairsWithReference(Util.gameDirectory, "LETHAL COMPANY!DOORSTOP_CONFIG_FILE_PATH");
+            RedirectorWriter.ResetAllPairsWithReference(Util.gameDirectory, "DOORSTOP_CONFIG_FILE_PATH");
             ModlistProvider.needsReporting = true;
         }
 

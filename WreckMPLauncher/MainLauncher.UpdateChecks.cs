@@ -48,7 +48,7 @@ namespace WreckMPLauncher {
                 installBtn.Visibility = Visibility.Hidden;
                 runGameBtnGroup.Visibility = Visibility.Visible;
 
-                if (UpdatePackageChecker.UvanillaInstalled) {
+                if (UpdatePackageChecker.VanillaInstalled) {
                     VanillaNotice.Visibility = Visibility.Visible;
                     runGameBtn.IsEnabled = false;
                     withForceUpdate.IsEnabled = false;

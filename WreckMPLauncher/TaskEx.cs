@@ -7,7 +7,7 @@ namespace WreckMPLauncher {
         /// Runs a task on the caller's thread, for work that touches the window, and hands back
         /// its task.
         /// </summary>
-        public static class AltWay {
+        public static class OnCallerThread {
             public static Task<T> Execute<T>(Func<Task<T>> action) {
                 return action();
             }

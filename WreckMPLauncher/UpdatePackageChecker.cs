@@ -64,7 +64,7 @@ namespace WreckMPLauncher {
         /// Whether a package is recorded while none of its files are left, as after the game
         /// files were verified through Steam.
         /// </summary>
-        public static bool UvanillaInstalled {
+        public static bool VanillaInstalled {
             get {
                 var record = ReadRecord(Util.gameDirectory!);
                 return Installer.isInstalled && record != null && record.Files.Keys.All(file => !File.Exists(Path.Combine(Util.gameDirectory!, file)));

@@ -8,7 +8,7 @@ namespace WreckMPLauncher {
     /// two at a time as a reference and the value it points to, such as the doorstop's config
     /// file path for a game run.
     /// </summary>
-    public static class MScoreWriter {
+    public static class RedirectorWriter {
         public const string DefaultDelimiter = "\n";
         public const string RedirectorFile = "mscore_redirector.txt";
 
