@@ -37,7 +37,7 @@ namespace WreckMPLauncher {
                     launcher.EndpointSelector.BeginAnimation(UIElement.VisibilityProperty, null);
                     launcher.EndpointSelector.Visibility = Visibility.Collapsed;
                 };
-                launcher.EndpointFi.Children.Add(choice);
+                launcher.EndpointList.Children.Add(choice);
             }
         }
     }

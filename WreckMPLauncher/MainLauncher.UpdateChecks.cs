@@ -54,7 +54,7 @@ namespace WreckMPLauncher {
                     withForceUpdate.IsEnabled = false;
                     WreckMPNotice.Visibility = Visibility.Hidden;
                 }
-                withForceUpdate_Copy.Content = UpdatePackageChecker.Installer.isDeveloper ? "Update to latest prerelease" : "Update to latest stable";
+                withForceUpdateLabel.Content = UpdatePackageChecker.Installer.isDeveloper ? "Update to latest prerelease" : "Update to latest stable";
                 if (LauncherConfig.LastRanVersion != UpdatePackageChecker.Installer.installedVersion) {
                     ScrollToTop();
                 }
@@ -84,8 +84,8 @@ namespace WreckMPLauncher {
         private async void window_Loaded(object sender, EventArgs e) {
             Alert.Visibility = Visibility.Visible;
             Alert.Text = "Looking for updates...";
-            Title.Opacity = 0;
-            Icon.Opacity = 0;
+            TitleText.Opacity = 0;
+            TitleIcon.Opacity = 0;
 
             try {
                 await CheckIfLauncherUpdated();
@@ -248,7 +248,7 @@ namespace WreckMPLauncher {
                 } else
                     return;
             }
-            EndpointFi.Children.Clear();
+            EndpointList.Children.Clear();
             Endpoint.PingAllEndpoints();
         }
 
@@ -317,7 +317,7 @@ namespace WreckMPLauncher {
         }
 
         bool followingMouse = false;
-        void MouseDown(Object sender, MouseButtonEventArgs e) {
+        void Changelog_MouseDown(Object sender, MouseButtonEventArgs e) {
             if (e.ClickCount == 1) {
                 followingMouse = true;
                 Dispatcher.Invoke(() => EllipseMouseDown(sender, e).ConfigureAwait(false));
@@ -326,13 +326,13 @@ namespace WreckMPLauncher {
             ScrollToTop();
         }
 
-        void MouseUp(Object sender, MouseButtonEventArgs e) {
+        void Changelog_MouseUp(Object sender, MouseButtonEventArgs e) {
             followingMouse = false;
             ReleaseMouseCapture();
         }
 
         int inner_count = 0;
-        async void MouseMoved(Object sender, MouseEventArgs e) {
+        async void Changelog_MouseMove(Object sender, MouseEventArgs e) {
             if (inner_count > 0)
                 return;
             inner_count++;
@@ -346,7 +346,7 @@ namespace WreckMPLauncher {
 
         long changing = 0x0;
         int mousewheel_direction = 0;
-        async void mousewheel_Ring(Object sender, MouseWheelEventArgs e) {
+        async void Changelog_MouseWheel(Object sender, MouseWheelEventArgs e) {
             while (Interlocked.Exchange(ref changing, 0x1) != 0x0)
                 await Task.Delay(1);
             var ellipses = (Ellipse[])updateNotesScroller.Tag;

@@ -16,7 +16,7 @@ namespace WreckMPLauncher {
         void Window_Show(object? sender, RoutedEventArgs e) {
             var ent = Application.Current.Resources["show"] as Storyboard;
             if (ent != null) {
-                PosterTypes.BeginStoryboard(ent);
+                Poster.BeginStoryboard(ent);
             }
         }
     }
