@@ -67,7 +67,7 @@ namespace WreckMPLauncher.Tests
                 }
                 """);
 
-            Assert.Equal(Path.Combine(library, "steamapps", "common", "My Summer Car"), Util.FindSteamGame(steam, 516750));
+            Assert.Equal(Path.Combine(library, "steamapps", "common", "My Summer Car"), Util.FindSteamGame(steam, Util.SteamAppId));
             Assert.Null(Util.FindSteamGame(steam, 1234));
         }
 

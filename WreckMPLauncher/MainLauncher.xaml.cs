@@ -573,7 +573,7 @@ namespace WreckMPLauncher
 			installer.InsertDoorstopConfig();
 			
 			// start the game
-			string path = "steam://rungameid/516750/";
+			string path = $"steam://rungameid/{Util.SteamAppId}/";
 			using var steamStart = new Process
 			{
 				StartInfo = new ProcessStartInfo(path)

@@ -42,7 +42,7 @@ namespace WreckMPLauncher
             // The saved index is reused only while the launcher version matches the one last run
             // and the index was saved under 7 days ago; otherwise the first endpoint is tried
             // first.
-            if ("1.1.9.2" != LauncherConfig.LastRanVersion
+            if (MainLauncher.launcherVersion != LauncherConfig.LastRanVersion
               || (DateTime.Now - LauncherConfig.EndpointIndexTime).TotalDays >= 7)
             {
                 endpointIndex = 0;
