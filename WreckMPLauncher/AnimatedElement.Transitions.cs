@@ -26,9 +26,9 @@ namespace WreckMPLauncher
         {
             if (mouseOverTransitionUpdate != null)
             {
-                int ticks = (int)(mouseOverTransitionLength / ((float)updateDelayMS / 1000f));
+                int ticks = (int)(mouseOverTransitionLength / (updateDelayMS / 1000f));
 
-                float amountPerTick = 1f / (float)ticks;
+                float amountPerTick = 1f / ticks;
                 float currentAmount = (over) ? 0 : 1f;
 
                 for (int i = 0; i < ticks; i++)
@@ -57,12 +57,12 @@ namespace WreckMPLauncher
         {
             if (mouseClickAction_Update != null)
             {
-                int ticks = (int)(mouseClickAnimationLength / ((float)updateDelayMS / 1000f));
-                float tickDelayMS = ((float)updateDelayMS / 1000f);
+                int ticks = (int)(mouseClickAnimationLength / (updateDelayMS / 1000f));
+                float tickDelayMS = updateDelayMS / 1000f;
 
                 float anim_wait_VSTART = 0.2f;
                 float anim_wait_COUNTER = anim_wait_VSTART;
-                float anim_amountPerTick = 1f / (float)ticks;
+                float anim_amountPerTick = 1f / ticks;
                 float currentAmount = 0;
 
                 for (int i = 0; i < ticks; i++)

@@ -11,21 +11,15 @@ namespace WreckMPLauncher {
     /// Interaction logic for GameReportWindow.xaml
     /// </summary>
     public partial class GameReportWindow : Window {
-        bool ignoreBool = false;
         async void SetDontAskState() {
             var bPrevValue = true;
-            var targetColorF = borderHighlight.Background;
-            var HighlightColor = ((SolidColorBrush)targetColorF).Color;
+            var HighlightColor = ((SolidColorBrush)borderHighlight.Background).Color;
             while(true) {
                 var bNewValue = dontShowAgain_Value;
 
                 if (bPrevValue != bNewValue) {
 
-                    var prevColor = Color.FromArgb(
-                        HighlightColor.A,
-                        HighlightColor.R, 
-                        HighlightColor.G, 
-                        HighlightColor.B);
+                    var prevColor = HighlightColor;
                     var nextColor = Color.FromArgb(
                         HighlightColor.A,
                         (byte)(HighlightColor.R * 0.3), 
@@ -56,10 +50,8 @@ namespace WreckMPLauncher {
                         FillBehavior = FillBehavior.HoldEnd,
                     };
                     _ = TaskEx.OnCallerThread.Execute(async () => {
-                        ignoreBool = true;
                         dontAsk.Background.BeginAnimation(SolidColorBrush.ColorProperty, bgA);
                         dontAsk.Background.BeginAnimation(SolidColorBrush.OpacityProperty, aA);
-                        ignoreBool = false;
                         await Task.Delay(100);
                         return true;
                     });

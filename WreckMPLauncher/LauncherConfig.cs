@@ -19,7 +19,7 @@ namespace WreckMPLauncher
 		public static void Load()
 		{
 			var strConfig = File.ReadAllText("launcher/launcher.config");
-			Instance = JsonSerializer.Deserialize(strConfig, typeof(LauncherConfig)) as LauncherConfig;
+			Instance = JsonSerializer.Deserialize<LauncherConfig>(strConfig);
 		}
 
 

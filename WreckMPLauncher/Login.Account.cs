@@ -47,9 +47,7 @@ public partial class Login : Window
 		if (response.StatusCode != System.Net.HttpStatusCode.OK)
 			return null;
 
-		string result = await response.Content.ReadAsStringAsync();
-
-		return result;
+		return await response.Content.ReadAsStringAsync();
 	}
 
 	public static async Task<bool> SetDeviceUUIDByAccount(LoginResponse auth, string? deviceuuid)

@@ -258,7 +258,6 @@ namespace WreckMPLauncher {
             this.animating = true;
             var t1 = Task.Delay(500);
             ScrollToTopButton.Visibility = Visibility.Visible; ScrollToTopButton.BeginStoryboard((Storyboard)Application.Current.Resources["upscrollshow"]);
-            var hscroll = updateNotesScroller.HorizontalOffset;
             double from = updateNotesScroller.VerticalOffset;
             double currentValue = from;
             double count = 0;
@@ -276,11 +275,9 @@ namespace WreckMPLauncher {
 
         private async Task VscrollAnimation2(double to) {
             this.animating = true;
-            var hscroll = updateNotesScroller.HorizontalOffset;
             double from = updateNotesScroller.VerticalOffset;
             Stopwatch stopwatch = Stopwatch.StartNew();
             double currentValue = from;
-            const double easing = 0.12;
             while (Math.Abs(to - currentValue) > 0.5) {
                 await Dispatcher.InvokeAsync(async () => {
                     double deltaTime = stopwatch.ElapsedMilliseconds;
@@ -345,7 +342,6 @@ namespace WreckMPLauncher {
         }
 
         long changing = 0x0;
-        int mousewheel_direction = 0;
         async void Changelog_MouseWheel(Object sender, MouseWheelEventArgs e) {
             while (Interlocked.Exchange(ref changing, 0x1) != 0x0)
                 await Task.Delay(1);
@@ -356,8 +352,6 @@ namespace WreckMPLauncher {
             while (animating) {
                 await Task.Delay(1);
             }
-            int last_direction = mousewheel_direction;
-            mousewheel_direction = -e.Delta;
             
             var reset = Task.Delay(50);
             var action = Task.Delay(500);

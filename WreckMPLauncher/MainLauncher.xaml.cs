@@ -475,8 +475,7 @@ namespace WreckMPLauncher
 				LoadingProgress = 0;
 				ToggleDownloadProgressLabel(false);
 				UpdateVersionString(installer.latestWreckMPVersion);
-				bool success = await installer.TriggerManualUpdatePackage();
-				return success;
+				return await installer.TriggerManualUpdatePackage();
 			}
 			else
 			{
@@ -551,9 +550,9 @@ namespace WreckMPLauncher
 			var elapsed = (DateTime.Now - lastDownloadUpdateTime).TotalSeconds;
 			lastDownloadUpdateTime = DateTime.Now;
 
-			lastDownloadSpeed = (long)(((double)downloadedDiff) / elapsed);
+			lastDownloadSpeed = (long)(downloadedDiff / elapsed);
 
-			LoadingProgress = ((double)e.BytesReceived / (double)e.TotalBytesToReceive);
+			LoadingProgress = (double)e.BytesReceived / e.TotalBytesToReceive;
 			downloadProgressStr.Content = GetDownloadProgressLabelText("Downloading...", e.BytesReceived, e.TotalBytesToReceive, lastDownloadSpeed);
         }
 

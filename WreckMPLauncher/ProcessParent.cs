@@ -12,8 +12,7 @@ namespace WreckMPLauncher {
             try {
                 status = NtQueryInformationProcess(process.Handle, 0, ref pbi, Marshal.SizeOf(pbi), out returnLength);
                 if (status != 0) throw new Win32Exception(status);
-                Process parent = Process.GetProcessById((int)pbi.InheritedFromUniqueProcessId);
-                return parent;
+                return Process.GetProcessById((int)pbi.InheritedFromUniqueProcessId);
             }
             catch (Exception ex) when (ex is Win32Exception || ex is ArgumentException) {
             }

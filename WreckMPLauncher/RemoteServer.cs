@@ -302,8 +302,7 @@ namespace WreckMPLauncher
             var serializeOptions = new JsonSerializerOptions() { IncludeFields = true };
             try
             {
-                T data = JsonSerializer.Deserialize<T>(json, serializeOptions);
-                return data;
+                return JsonSerializer.Deserialize<T>(json, serializeOptions);
             }
             catch (JsonException)
             {
