@@ -26,32 +26,32 @@ namespace WreckMPLauncher {
                         (byte)(HighlightColor.G * 0.3), 
                         (byte)(HighlightColor.B * 0.3));
 
-                    var bghilightA = new ColorAnimation {
+                    var highlightAnimation = new ColorAnimation {
                         From = bNewValue ? nextColor : prevColor,
                         To = !bNewValue ? nextColor : prevColor,
                         Duration = new Duration(TimeSpan.FromMilliseconds(250)),
                         FillBehavior = FillBehavior.HoldEnd,
                     };
                     borderHighlight.Background = new SolidColorBrush(!bNewValue ? nextColor : prevColor);
-                    borderHighlight.Background.BeginAnimation(SolidColorBrush.ColorProperty, bghilightA);
+                    borderHighlight.Background.BeginAnimation(SolidColorBrush.ColorProperty, highlightAnimation);
                     borderHighlight.Opacity = bNewValue ? 1 : 0;
 
 
-                    var bgA = new ColorAnimation {
+                    var backgroundAnimation = new ColorAnimation {
                         From = bNewValue ? prevColor : nextColor,
                         To = !bNewValue ? prevColor : nextColor,
                         Duration = new Duration(TimeSpan.FromMilliseconds(250)),
                         FillBehavior = FillBehavior.HoldEnd,
                     };
-                    var aA = new DoubleAnimation() {
+                    var opacityAnimation = new DoubleAnimation() {
                         From = bNewValue ? 1 : 0,
                         To = !bNewValue ? 1 : 0,
                         Duration = new Duration(TimeSpan.FromMilliseconds(250)),
                         FillBehavior = FillBehavior.HoldEnd,
                     };
                     _ = TaskEx.OnCallerThread.Execute(async () => {
-                        dontAsk.Background.BeginAnimation(SolidColorBrush.ColorProperty, bgA);
-                        dontAsk.Background.BeginAnimation(SolidColorBrush.OpacityProperty, aA);
+                        dontAsk.Background.BeginAnimation(SolidColorBrush.ColorProperty, backgroundAnimation);
+                        dontAsk.Background.BeginAnimation(SolidColorBrush.OpacityProperty, opacityAnimation);
                         await Task.Delay(100);
                         return true;
                     });

@@ -103,12 +103,12 @@ namespace WreckMPLauncher {
         }
 
         public void InsertDoorstopConfig() {
-            var d = Path.Combine(Path.GetTempPath(), "wreckmpdoorstopconfig" + Util.RandomString(16) + ".ini");
-            File.WriteAllText(d,
+            var configPath = Path.Combine(Path.GetTempPath(), "wreckmpdoorstopconfig" + Util.RandomString(16) + ".ini");
+            File.WriteAllText(configPath,
                 $"[General]\ntargetAssembly={Path.Combine(Util.gameDirectory!, "BepInEx", "core", "BepInEx.Preloader.dll")}\n");
             RedirectorWriter.AppendStringToRedirectorPair(Util.gameDirectory, "LETHAL COMPANY!DOORSTOP_CONFIG_FILE_PATH",
             RedirectorWriter.DefaultDelimiter);
-            RedirectorWriter.AppendStringToRedirectorPair(Util.gameDirectory, d, RedirectorWriter.DefaultDelimiter);
+            RedirectorWriter.AppendStringToRedirectorPair(Util.gameDirectory, configPath, RedirectorWriter.DefaultDelimiter);
         }
 
         public void RevertDoorstopConfig() {

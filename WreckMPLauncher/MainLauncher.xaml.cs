@@ -828,13 +828,13 @@ namespace WreckMPLauncher
 		{
 			// Read from the local-machine registry and sent with download requests. A null value
 			// shows an error and exits the process.
-			var winKey = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography", "MachineGuid", null);
-			if (winKey == null)
+			var machineGuid = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Cryptography", "MachineGuid", null);
+			if (machineGuid == null)
 			{
 				MessageBox.Show("Machine GUID is null.", "Fatal error", MessageBoxButton.OK, MessageBoxImage.Error);
 				Environment.Exit(0);
 			}
-			return winKey.ToString();
+			return machineGuid.ToString();
 		}
 	}
 }
