@@ -51,9 +51,9 @@ namespace WreckMPLauncher
             LauncherConfig.LastRanVersion = MainLauncher.launcherVersion;
         }
 
-        internal static void SetEndpoint(bool writeToReg)
+        internal static void SetEndpoint(bool save)
         {
-            if (writeToReg)
+            if (save)
             {
                 LauncherConfig.EndpointIndex = endpointIndex;
                 LauncherConfig.EndpointIndexTime = DateTime.Now;
